@@ -1,0 +1,139 @@
+using KNmPacntBD;
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Xunit;
+
+namespace KNmPacntBD.Tests
+{
+    public class KNmPacntTests
+    {
+        private const int IdleSeconds = 2;
+        private static readonly string Port = KNmPacntWCF.Program.Start(0, "admin", "clave", IdleSeconds).ToString();
+
+        private static KNmPacnt Connect(string password = "clave")
+        {
+            KNmPacnt server = new KNmPacnt();
+            server.Set_Appserver("localhost", Port);
+            server.ProgramLogin(new object[] { "admin", password }, out object dataOut, out string error);
+            return server;
+        }
+
+        private static void WaitIdleClose()
+        {
+            Thread.Sleep((IdleSeconds + 1) * 1000);
+        }
+
+        [Fact]
+        public void ProgramLogin_AcceptsTheUser_AndRefusesAWrongPassword()
+        {
+            KNmPacnt server = new KNmPacnt();
+            server.Set_Appserver("localhost", Port);
+            Assert.Equal(0, server.ProgramLogin(new object[] { "admin", "clave" }, out object dataOut, out string error));
+            Assert.Equal(new object[] { "admin" }, (object[])dataOut);
+            Assert.Equal(1, server.ProgramLogin(new object[] { "admin", "mala" }, out dataOut, out error));
+            Assert.Equal("Usuario o clave no válidos", error);
+            server.Dispose();
+        }
+
+        [Fact]
+        public void CallBeforeLogin_RaisesTheServerFault()
+        {
+            KNmPacnt server = new KNmPacnt();
+            server.Set_Appserver("localhost", Port);
+            Assert.Equal("Sesión no iniciada", Assert.Throws<COMException>(() => server.AS_GetProviderNames()).Message);
+            server.Dispose();
+        }
+
+        [Fact]
+        public void ApplyUpdates_ListProviders_ReadRecordsBack()
+        {
+            KNmPacnt server = Connect();
+            object ownerData = null;
+            Assert.Equal(DBNull.Value, server.AS_ApplyUpdates("Empleados", new object[] { "Ana", "Luis" }, -1, out int errorCount, ref ownerData));
+            Assert.Equal("Empleados", server.AS_GetProviderNames());
+            object parameters = DBNull.Value;
+            Assert.Equal(new object[] { "Ana" }, (object[])server.AS_GetRecords("Empleados", 1, out int recsOut, 0, null, ref parameters, ref ownerData));
+            Assert.Equal(1, recsOut);
+            parameters = "uno";
+            Assert.Equal(2, ((object[])server.AS_GetRecords("Empleados", -1, out recsOut, 0, "", ref parameters, ref ownerData)).Length);
+            Assert.Equal("Luis", server.AS_RowRequest("Empleados", "Luis", 0, ref ownerData));
+            server.Dispose();
+        }
+
+        [Fact]
+        public void Execute_GetParams_DataRequest()
+        {
+            KNmPacnt server = Connect();
+            object ownerData = null;
+            object parameters = new object[] { "p1" };
+            server.AS_Execute("Empleados", "UPDATE", ref parameters, ref ownerData);
+            Assert.Equal(new object[] { "p1" }, (object[])server.AS_GetParams("Empleados", ref ownerData));
+            Assert.Equal(new object[] { "" }, (object[])server.AS_DataRequest("Empleados", DBNull.Value));
+            server.Dispose();
+        }
+
+        [Fact]
+        public void Generic_SendsDBNullAsAnEmptyItem()
+        {
+            KNmPacnt server = Connect();
+            Assert.Equal(1, server.Generic(DBNull.Value, out object dataOut));
+            Assert.Equal(new object[] { "" }, (object[])dataOut);
+            server.Dispose();
+        }
+
+        [Fact]
+        public void KactusCalls_AnswerFromWhatTheySend()
+        {
+            KNmPacnt server = Connect();
+            Assert.InRange(server.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+            server.ActualizarSalidas("KNmNomina");
+            server.BuscarPathProgramaArreglo(new object[] { "KNmNomina" }, "", "A", "admin", out object paths);
+            Assert.Equal(new object[] { Path.Combine(Environment.CurrentDirectory, "KNmNomina.exe") }, (object[])paths);
+            Assert.Equal(2, server.GenerarRMT(new object[] { "2026", "12" }));
+            server.AsignaEmpresa(new object[] { "01" });
+            Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string error));
+            Assert.Equal(new object[] { "SELECT 1" }, (object[])dataOut);
+            Assert.Equal("", error);
+            server.Dispose();
+        }
+
+        [Fact]
+        public void LostSession_ReconnectsAndLogsInAgain()
+        {
+            KNmPacnt server = Connect();
+            WaitIdleClose();
+            Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string error));
+            Assert.Equal(new object[] { "SELECT 1" }, (object[])dataOut);
+            server.Dispose();
+        }
+
+        [Fact]
+        public void LostSession_RefusedReLogin_RaisesItsText()
+        {
+            KNmPacnt server = Connect();
+            server.ProgramLogin(new object[] { "admin", "mala" }, out object dataOut, out string error);
+            WaitIdleClose();
+            Assert.Equal("Usuario o clave no válidos", Assert.Throws<COMException>(() => server.AS_GetProviderNames()).Message);
+        }
+
+        [Fact]
+        public void LostSession_WithoutReconnect_RaisesInactivity_AndDisposeAborts()
+        {
+            KNmPacnt server = Connect();
+            WaitIdleClose();
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => server.Generic(new object[] { "x" }, out object dataOut)).Message);
+            Assert.Throws<COMException>(() => server.Generic(new object[] { "x" }, out object dataOut));
+            server.Dispose();
+        }
+
+        [Fact]
+        public void Dispose_ClosesTheConnection()
+        {
+            KNmPacnt server = Connect();
+            server.Dispose();
+            Assert.Throws<COMException>(() => server.BuscarFechaServidor());
+        }
+    }
+}
