@@ -25,10 +25,11 @@ namespace KNmPacntWCF
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            LoggedIn = Equals(pDataIN[0], user) && Equals(pDataIN[1], password);
-            pDataOUT = LoggedIn ? new object[] { user } : null;
-            pStError = LoggedIn ? "" : "Usuario o clave no válidos";
-            return LoggedIn ? 0 : 1;
+            bool valid = Equals(pDataIN[0], user) && Equals(pDataIN[1], password);
+            LoggedIn |= valid;
+            pDataOUT = valid ? new object[] { user } : null;
+            pStError = valid ? "" : "Usuario o clave no válidos";
+            return valid ? 0 : 1;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
