@@ -12,12 +12,29 @@ namespace KNmPacntBD.Tests
         private const int IdleSeconds = 2;
         private static readonly string Port = KNmPacntWCF.Program.Start(0, "admin", "clave", IdleSeconds).ToString();
 
-        private static KNmPacnt Connect(string password = "clave")
+        private static KNmPacnt Connect()
         {
             KNmPacnt server = new KNmPacnt();
             server.Set_Appserver("localhost", Port);
-            server.ProgramLogin(new object[] { "admin", password }, out object dataOut, out string error);
+            server.ProgramLogin(new object[] { "admin", "clave" }, out object dataOut, out string error);
             return server;
+        }
+
+        // What the stand-in, which runs in this process, prints during the call.
+        private static string ServerOutput(Action call)
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                call();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
         }
 
         private static void WaitIdleClose()
@@ -84,15 +101,50 @@ namespace KNmPacntBD.Tests
         }
 
         [Fact]
-        public void KactusCalls_AnswerFromWhatTheySend()
+        public void BuscarFechaServidor_GivesTheServerDate()
         {
             KNmPacnt server = Connect();
             Assert.InRange(server.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
-            server.ActualizarSalidas("KNmNomina");
+            server.Dispose();
+        }
+
+        [Fact]
+        public void ActualizarSalidas_ReachesTheServer()
+        {
+            KNmPacnt server = Connect();
+            Assert.Contains("ActualizarSalidas: KNmNomina", ServerOutput(() => server.ActualizarSalidas("KNmNomina")));
+            server.Dispose();
+        }
+
+        [Fact]
+        public void BuscarPathProgramaArreglo_GivesAPathForEachProgram()
+        {
+            KNmPacnt server = Connect();
             server.BuscarPathProgramaArreglo(new object[] { "KNmNomina" }, "", "A", "admin", out object paths);
             Assert.Equal(new object[] { Path.Combine(Environment.CurrentDirectory, "KNmNomina.exe") }, (object[])paths);
+            server.Dispose();
+        }
+
+        [Fact]
+        public void GenerarRMT_GivesTheServerAnswer()
+        {
+            KNmPacnt server = Connect();
             Assert.Equal(2, server.GenerarRMT(new object[] { "2026", "12" }));
-            server.AsignaEmpresa(new object[] { "01" });
+            server.Dispose();
+        }
+
+        [Fact]
+        public void AsignaEmpresa_ReachesTheServer()
+        {
+            KNmPacnt server = Connect();
+            Assert.Contains("AsignaEmpresa: 01", ServerOutput(() => server.AsignaEmpresa(new object[] { "01" })));
+            server.Dispose();
+        }
+
+        [Fact]
+        public void EjecutarSQL_GivesTheDataAndTheErrorText()
+        {
+            KNmPacnt server = Connect();
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string error));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])dataOut);
             Assert.Equal("", error);
