@@ -68,15 +68,9 @@ namespace KNmPacntBD
                 }
                 return _obj;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception2)
             {
-                InicializaServer();
-                object obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj == null)
-                {
-                    return DBNull.Value;
-                }
-                return obj;
+                throw new COMException(exception2.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -291,13 +285,13 @@ namespace KNmPacntBD
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException Ex)
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception Ex)
             {
@@ -495,16 +489,9 @@ namespace KNmPacntBD
                 return Resultado;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException Ex)
             {
-                InicializaServer();
-
-                object[] pArreglo = (object[])pDataIN;
-                object[] pDataOut;
-
-                int Resultado = this.com.EjecutarSQL(pArreglo, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-                return Resultado;
+                throw new COMException(Ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception Ex)
             {

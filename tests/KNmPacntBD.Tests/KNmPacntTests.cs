@@ -1,7 +1,9 @@
 using KNmPacntBD;
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -37,6 +39,12 @@ namespace KNmPacntBD.Tests
             return output.ToString();
         }
 
+        // The next call times out on the client, as when the server answers too late.
+        private static void TimeOutNextCall(KNmPacnt server)
+        {
+            ((IContextChannel)typeof(KNmPacnt).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromTicks(1);
+        }
+
         private static void WaitIdleClose()
         {
             Thread.Sleep((IdleSeconds + 1) * 1000);
@@ -52,6 +60,9 @@ namespace KNmPacntBD.Tests
             Assert.Equal(1, server.ProgramLogin(new object[] { "admin", "mala" }, out dataOut, out error));
             Assert.Equal("Usuario o clave no válidos", error);
             server.Dispose();
+            server.Set_Appserver("localhost", "1");
+            Assert.Equal(1, server.ProgramLogin(new object[] { "admin", "clave" }, out dataOut, out error));
+            Assert.Contains("localhost:1", error);
         }
 
         [Fact]
@@ -76,6 +87,8 @@ namespace KNmPacntBD.Tests
             parameters = "uno";
             Assert.Equal(2, ((object[])server.AS_GetRecords("Empleados", -1, out recsOut, 0, "", ref parameters, ref ownerData)).Length);
             Assert.Equal("Luis", server.AS_RowRequest("Empleados", "Luis", 0, ref ownerData));
+            TimeOutNextCall(server);
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => server.AS_ApplyUpdates("Empleados", new object[] { "Eva" }, -1, out errorCount, ref ownerData)).Message);
             server.Dispose();
         }
 
@@ -148,6 +161,9 @@ namespace KNmPacntBD.Tests
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string error));
             Assert.Equal(new object[] { "SELECT 1" }, (object[])dataOut);
             Assert.Equal("", error);
+            TimeOutNextCall(server);
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
+            Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 2" }, out dataOut, out error));
             server.Dispose();
         }
 
