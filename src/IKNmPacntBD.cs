@@ -7,7 +7,7 @@ namespace KNmPacntBD
     [ComVisible(true)]
     [Guid("6716832E-F8F1-496D-AF3A-29B9E7D1D237")]
     public interface IKNmPacnt    {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
