@@ -68,9 +68,9 @@ namespace KNmPacntBD
                 }
                 return _obj;
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -104,13 +104,13 @@ namespace KNmPacntBD
 
                 return this.com.AS_DataRequest(ProviderName, objArray);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -129,13 +129,13 @@ namespace KNmPacntBD
                 InicializaServer();
                 return this.com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -154,13 +154,13 @@ namespace KNmPacntBD
                 InicializaServer();
                 return this.com.AS_GetProviderNames();
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -210,9 +210,9 @@ namespace KNmPacntBD
                 Params = "";
                 return dataSet;
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -232,13 +232,13 @@ namespace KNmPacntBD
 
                 return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -256,13 +256,13 @@ namespace KNmPacntBD
             {
                 throw new COMException(Ex.Message);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -273,9 +273,9 @@ namespace KNmPacntBD
                 this.g_data_in = p_data_in;
                 object[] p_data = (object[])p_data_in;
                 object[] pDataOUT;
-                int num = this.com.ProgramLogin(p_data, out pDataOUT, out p_txtError);
+                int Resultado = this.com.ProgramLogin(p_data, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
-                return num;
+                return Resultado;
             }
             catch (FaultException ex)
             {                
@@ -314,9 +314,9 @@ namespace KNmPacntBD
             object[] arreglo;
             try
             {                
-                int num = this.com.Generic(outArreglo, out arreglo);
+                int Resultado = this.com.Generic(outArreglo, out arreglo);
                 pDataOUT = arreglo;
-                return num;
+                return Resultado;
             }
             catch (FaultException ex)
             {
