@@ -416,9 +416,7 @@ namespace KNmPacntBD
             try
             {
                 object[] pArreglo = (object[])pDataIN;
-                
-                int Resultado = this.com.GenerarRMT(pArreglo);
-                return Resultado;
+                return this.com.GenerarRMT(pArreglo);
             }
             catch (FaultException e)
             {
