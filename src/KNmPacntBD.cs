@@ -301,21 +301,21 @@ namespace KNmPacntBD
 
         public Int32 Generic(object pDataIN, out object pDataOUT)
         {
-            object[] outArreglo;
+            object[] pArreglo;
             if (pDataIN is DBNull)
             {
-                outArreglo = new object[1];
-                outArreglo[0] = "";
+                pArreglo = new object[1];
+                pArreglo[0] = "";
             }
             else
             { 
-                outArreglo = (object[])pDataIN;            
+                pArreglo = (object[])pDataIN;            
             }
-            object[] arreglo;
+            object[] pDataOut;
             try
             {                
-                int Resultado = this.com.Generic(outArreglo, out arreglo);
-                pDataOUT = arreglo;
+                int Resultado = this.com.Generic(pArreglo, out pDataOut);
+                pDataOUT = pDataOut;
                 return Resultado;
             }
             catch (FaultException ex)
